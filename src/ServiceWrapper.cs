@@ -37,19 +37,9 @@ namespace KactusDiscovery
 
         public override XmlObjectSerializer CreateSerializer(Type type, string name, string ns, IList<Type> knownTypes)
         {
-            return base.CreateSerializer(type, name, ns, WithOperationTypes(knownTypes));
-        }
-
-        public override XmlObjectSerializer CreateSerializer(Type type, System.Xml.XmlDictionaryString name, System.Xml.XmlDictionaryString ns, IList<Type> knownTypes)
-        {
-            return base.CreateSerializer(type, name, ns, WithOperationTypes(knownTypes));
-        }
-
-        private IList<Type> WithOperationTypes(IList<Type> knownTypes)
-        {
-            var types = new List<Type>(knownTypes ?? new Type[0]);
+            var types = new List<Type>(knownTypes);
             types.AddRange(operation.KnownTypes);
-            return types;
+            return base.CreateSerializer(type, name, ns, types);
         }
 
         public static void ApplyTo(ContractDescription contract)
