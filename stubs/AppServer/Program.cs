@@ -137,10 +137,7 @@ namespace AppServer
 
         public int Generic(object[] pDataIN, out object[] pDataOUT)
         {
-            Log("Generic", pDataIN);
-            CheckLogin();
-            pDataOUT = pDataIN;
-            return pDataIN.Length;
+            return Echo("Generic", pDataIN, out pDataOUT, out _);
         }
 
         public DateTime BuscarFechaServidor()
@@ -164,9 +161,7 @@ namespace AppServer
 
         public int GenerarRMT(object[] pDataIN)
         {
-            Log("GenerarRMT", pDataIN);
-            CheckLogin();
-            return pDataIN.Length;
+            return Echo("GenerarRMT", pDataIN, out _, out _);
         }
 
         public void AsignaEmpresa(object[] pDataIN)
