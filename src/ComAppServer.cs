@@ -310,8 +310,10 @@ namespace ComBridge
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one.
+            // Aborts the channel it replaces, often a dropped one, once the new one is built.
+            var previous = (IClientChannel)com;
             com = new ServiceWrapper<IAppServiceWcf>(valueA, valueB).Channel;
+            if (previous != null) previous.Abort();
         }
 
         /// <summary>

@@ -7,7 +7,8 @@ using System.ServiceModel.Description;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Builds the session channel to the application server at net.tcp://host:port/.
+    /// Builds the session channel to the application server at net.tcp://host:port/. The factory
+    /// is released when the channel closes or aborts.
     /// </summary>
     public class ServiceWrapper<T>
     {
@@ -18,6 +19,7 @@ namespace KactusDiscovery
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + host + ":" + port + "/");
             KnownTypesBehavior.ApplyTo(factory.Endpoint.Contract);
             Channel = factory.CreateChannel();
+            ((ICommunicationObject)Channel).Closed += (sender, e) => factory.Abort();
         }
     }
 
