@@ -34,8 +34,8 @@ namespace ComBridge
         /// <summary>
         /// Endpoint arguments from the last Set_Appserver call, reused when the channel is rebuilt.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// Shown to the COM caller in place of the WCF text when a timeout or dropped connection is
@@ -295,7 +295,7 @@ namespace ComBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin returns 0 on a dropped connection or timeout, so a failed re-login
             // through that path is not caught here. The retry that follows then fails on its own.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -306,13 +306,13 @@ namespace ComBridge
         {
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // Aborts the channel it replaces, often a dropped one, once the new one is built.
             var previous = (IClientChannel)com;
-            com = new ServiceWrapper<IAppServiceWcf>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IAppServiceWcf>(host, port).Channel;
             if (previous != null) previous.Abort();
         }
 
