@@ -581,11 +581,11 @@ namespace ComBridge
             try
             {
                 var dataIn = (object[])pDataIn;
-                object[] pDataOUT;
+                object[] ret;
 
-                var result = com.GenerarReporte(dataIn, out pDataOUT, out pStError);
+                var result = com.GenerarReporte(dataIn, out ret, out pStError);
 
-                pDataOut = pDataOUT;
+                pDataOut = ret;
                 return result;
             }
             catch (FaultException e)
@@ -614,11 +614,11 @@ namespace ComBridge
             try
             {
                 var dataIn = (object[])pDataIn;
-                object[] pDataOUT;
+                object[] ret;
 
-                var result = com.Progreso(dataIn, out pDataOUT, out pStError);
+                var result = com.Progreso(dataIn, out ret, out pStError);
 
-                pDataOut = pDataOUT;
+                pDataOut = ret;
                 return result;
             }
             catch (FaultException e)
@@ -630,11 +630,11 @@ namespace ComBridge
                 InicializaServer();
 
                 var dataIn = (object[])pDataIn;
-                object[] pDataOUT;
+                object[] ret;
 
-                var result = com.Progreso(dataIn, out pDataOUT, out pStError);
+                var result = com.Progreso(dataIn, out ret, out pStError);
 
-                pDataOut = pDataOUT;
+                pDataOut = ret;
                 return result;
             }
             catch (TimeoutException)
@@ -642,11 +642,11 @@ namespace ComBridge
                 InicializaServer();
 
                 var dataIn = (object[])pDataIn;
-                object[] pDataOUT;
+                object[] ret;
 
-                var result = com.Progreso(dataIn, out pDataOUT, out pStError);
+                var result = com.Progreso(dataIn, out ret, out pStError);
 
-                pDataOut = pDataOUT;
+                pDataOut = ret;
                 return result;
             }
             catch (Exception e)
