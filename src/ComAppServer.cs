@@ -61,7 +61,7 @@ namespace ComBridge
                 // FaultException derives from CommunicationException, so this catch must stay
                 // above the CommunicationException one, or server faults would trigger a reconnect
                 // and a retry.
-                throw new System.Runtime.InteropServices.COMException(e.Message);
+                throw new COMException(e.Message);
             }
             catch (CommunicationException)
             {
@@ -79,7 +79,7 @@ namespace ComBridge
             }
             catch (Exception e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
+                throw new COMException(e.GetType().FullName + e.Message);
             }
         }
 
