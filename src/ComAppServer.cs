@@ -156,8 +156,7 @@ namespace ComBridge
 
             try
             {
-                var result = com.AS_DataRequest(ProviderName, prms);
-                return result;
+                return com.AS_DataRequest(ProviderName, prms);
             }
             catch (FaultException e)
             {
@@ -166,8 +165,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                var result = com.AS_DataRequest(ProviderName, prms);
-                return result;
+                return com.AS_DataRequest(ProviderName, prms);
             }
             catch (TimeoutException e)
             {
@@ -185,8 +183,7 @@ namespace ComBridge
         {
             try
             {
-                var result = com.AS_GetProviderNames();
-                return result;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException e)
             {
@@ -195,8 +192,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                var result = com.AS_GetProviderNames();
-                return result;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException e)
             {
@@ -212,8 +208,7 @@ namespace ComBridge
         {
             try
             {
-                var result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -222,8 +217,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                var result = com.AS_GetParams(ProviderName, ref OwnerData);
-                return result;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -239,8 +233,7 @@ namespace ComBridge
         {
             try
             {
-                var result = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException e)
             {
@@ -249,8 +242,7 @@ namespace ComBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                var result = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return result;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -488,8 +480,7 @@ namespace ComBridge
             try
             {
                 var prms = (object[])pDataIN;
-                var result = com.GenerarRMT(prms);
-                return result;
+                return com.GenerarRMT(prms);
             }
             catch (FaultException e)
             {
